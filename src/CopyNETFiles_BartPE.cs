@@ -209,10 +209,10 @@ static class CopyNETFiles_BartPE
 			CurrFilename = DirectoryFilenames[Counter];
 			try
 			{
-				// The target name is the text after the last backslash, e.g. "C:\Windows\x\a.dll"
+				// The target name is the file name of the path, e.g. "C:\Windows\x\a.dll"
 				// becomes destinationDirectory + "\a.dll". The true flag overwrites a file left by
 				// an earlier run.
-				File.Copy(CurrFilename, destinationDirectory + "\\" + CurrFilename.Substring(CurrFilename.LastIndexOf("\\") + 1), true);
+				File.Copy(CurrFilename, destinationDirectory + "\\" + Path.GetFileName(CurrFilename), true);
 			}
 			catch (UnauthorizedAccessException Ex)
 			{
@@ -236,9 +236,9 @@ static class CopyNETFiles_BartPE
 			CurrFilename = Subdirectories[Counter2];
 			// Any subfolder whose full path contains this text is not descended into, so its whole
 			// subtree stays out of the copy. The match is case-sensitive.
-			if (!CurrFilename.Contains("\\Microsoft.NET\\Framework\\v2.0.50727\\Microsoft .NET Framework 2.0"))
+			if (!CurrFilename.Replace('/', '\\').Contains("\\Microsoft.NET\\Framework\\v2.0.50727\\Microsoft .NET Framework 2.0"))
 			{
-				NewDestinationDirectory = destinationDirectory + "\\" + CurrFilename.Substring(CurrFilename.LastIndexOf("\\") + 1);
+				NewDestinationDirectory = destinationDirectory + "\\" + Path.GetFileName(CurrFilename);
 				N_CopyDir(ref CurrFilename, ref NewDestinationDirectory);
 			}
 		}
@@ -303,7 +303,7 @@ static class CopyNETFiles_BartPE
 		Console.WriteLine("Copying File \"" + sourceFile + "\"...");
 		// Also prints the full source path. Missing source files are not caught here; they throw
 		// and end all copying through Main's handlers.
-		File.Copy(sourceFile, FilesDirectory + "\\" + destinationDirectory + "\\" + sourceFile.Substring(sourceFile.LastIndexOf("\\") + 1), true);
+		File.Copy(sourceFile, FilesDirectory + "\\" + destinationDirectory + "\\" + Path.GetFileName(sourceFile), true);
 	}
 	
 	
