@@ -7,7 +7,7 @@ dotnet build "$top/src" -c Release -nologo -v q >/dev/null || { echo "build fail
 tmp=$(mktemp -d); chmod 755 "$tmp"; trap 'rm -rf "$tmp"' EXIT
 passed=0 failed=0
 
-# fresh DIR: the exe in DIR/app, a copy of the stand-in in DIR/win
+# fresh NAME [APP]: the exe in APP (else $tmp/NAME/app), a copy of the stand-in in $tmp/NAME/win
 fresh() {
 	dir=$tmp/$1; app=${2:-$dir/app}; win=$dir/win
 	mkdir -p "$app" && cp -r "$top/stubs/Windows" "$win"
