@@ -151,7 +151,7 @@ static class CopyNETFiles_BartPE
 			Destination_Directory = "";
 			N_CopyFile(ref Source_File, ref Destination_Directory);
 		}
-		catch (PathTooLongException PathTooLongEx)
+		catch (PathTooLongException)
 		{
 			// If the Path to a File is longer than 260 Characters
 			Console.WriteLine();
@@ -214,7 +214,7 @@ static class CopyNETFiles_BartPE
 				// an earlier run.
 				File.Copy(CurrFilename, destinationDirectory + "\\" + Path.GetFileName(CurrFilename), true);
 			}
-			catch (UnauthorizedAccessException Ex)
+			catch (UnauthorizedAccessException)
 			{
 				// Access errors on files whose names contain ".config.cch." are skipped without a
 				// message. Any other file that fails gets its path printed, and copying goes on
@@ -263,7 +263,7 @@ static class CopyNETFiles_BartPE
 			{
 				File.Delete(CurrFilename);
 			}
-			catch (UnauthorizedAccessException Ex)
+			catch (UnauthorizedAccessException)
 			{
 				// Sets the Files back to Normal if Read-Only is enabled
 				File.SetAttributes(CurrFilename, File.GetAttributes(CurrFilename) & ~FileAttributes.ReadOnly);
