@@ -52,7 +52,7 @@ static class CopyNETFiles_BartPE
 
 			// Without prompts, Answer stays "" and the deletion always runs. With prompts, "n"
 			// ends the program here without the "Press any key" pause.
-			if (!DisplayPrompts | Answer == "y")
+			if (!DisplayPrompts || Answer == "y")
 			{
 				// The Answer is YES!
 				Console.WriteLine("Deleting old files...");
@@ -353,7 +353,7 @@ static class CopyNETFiles_BartPE
 			Answer = Console.ReadKey(true).KeyChar.ToString().ToLower();
 			Console.WriteLine("Pressed key: " + Answer);
 		}
-		while (!(Answer == "y" | Answer == "n"));
+		while (!(Answer == "y" || Answer == "n"));
 		return Answer;
 	}
 
